@@ -135,7 +135,7 @@ namespace ShopAnalyzer
         ///     ...;
         ///     @stagem1_transportation_time_var_coeff, ..., @stagemn_transportation_time_var_coeff
         /// ]'
-        /// Define flag for enabling unlimited transportation capacity with '[UNLIMITED_TRANSPORTATION_CAPACITY=(true|false)]'
+        /// Define flag for enabling unlimited transportation capacity with '[UNLIMITED_TRANSPORTATION_CAPACITY=YES]'; any other value, or none, means limited capacity
         /// </remarks>
         public InstanciaJobshop(string archivo)
         {
@@ -800,6 +800,7 @@ namespace ShopAnalyzer
             // creamos los datos (job solo uno, stages los normales mas uno por cada transporte (6), matriz de probabilidad con una serie
 
             jobshoptransporte.n_jobs = 1;
+            jobshoptransporte.name_job = new List<string> { "0" };
             jobshoptransporte.n_stages = n_final_stages;  // numero de estaciones incluyendo las de transporte y la an??nima de entrada
 
             jobshoptransporte.gamma = new double[1, n_final_stages];

@@ -35,7 +35,7 @@ namespace ShopAnalyzer
                     case 0:
                         InstanciaJobshop instance = new InstanciaJobshop(args[0]);
                         // When transportation times are given, the analysis runs on the derived
-                        // instance instead, and the output file argument is ignored on that path.
+                        // instance instead.
                         if (instance.transportation_time != null)
                         {// Considers the transportation time
                             InstanciaJobshop instance2 = new InstanciaJobshop();
@@ -47,12 +47,19 @@ namespace ShopAnalyzer
                             instance2.ComputeVarLambda();
                             instance2.ComputeWIP();
                             instance2.ComputeAggregatedVarDepartures();
-                            Console.WriteLine();
-                            instance2.PrintAggregatedState();
-                            Console.WriteLine();
-                            instance2.PrintProcessVariablesJobByJob();
-                            Console.WriteLine();
-                            instance2.PrintDissaggregatedFlows();
+                            if (args.Length == 2)
+                            {
+                                Console.WriteLine();
+                                instance2.PrintAggregatedState();
+                                Console.WriteLine();
+                                instance2.PrintProcessVariablesJobByJob();
+                                Console.WriteLine();
+                                instance2.PrintDissaggregatedFlows();
+                            }
+                            else
+                            {
+                                PrintOutputFile(instance2, args[2]);
+                            }
                         } else
                         {// It doesn't consider the transportation time
                             instance.ComputeLambda();

@@ -56,6 +56,51 @@ namespace ShopAnalyzer.Tests
         }
 
         [Fact]
+        public void TransportNetworkConsoleReportWithUnlimitedCapacity()
+        {
+            string output = Shell.Run(Shell.Example("jobshop_transport.txt"), "0");
+
+            // All of Lathe's output goes to Mill and all of Mill's to Drill; with unlimited capacity
+            // the transport stages have no utilisation and no queue, so ct is the transport time.
+            string[] lathe_mill = Shell.Row(output, "Lathe->Mill");
+            Assert.Equal(new[] { "0.3000", "1.0000", "0.0000", "0.0000", "0.3000" },
+                new[] { lathe_mill[T_S], lathe_mill[LAMBDA], lathe_mill[RHO], lathe_mill[QT], lathe_mill[CT] });
+            Assert.Equal("0.0000", Shell.Row(output, "Mill->Drill")[RHO]);
+            Assert.Equal("1.5000", Shell.Row(output, "0")[1]); // the one job carries all the input
+            Assert.Contains(" 0          Mill->Drill    0.2500    0.5000    1.5000", output);
+        }
+
+        [Fact]
+        public void TransportNetworkConsoleReportWithLimitedCapacity()
+        {
+            string file = Shell.TempFile(File.ReadAllText(Shell.Example("jobshop_transport.txt")).Replace("=YES", "=NO"));
+
+            string output = Shell.Run(file, "0");
+
+            // Each transport stage is one server: rho = lambda * t = 1*0.3 and 1.5*0.25.
+            Assert.Equal("0.3000", Shell.Row(output, "Lathe->Mill")[RHO]);
+            string[] mill_drill = Shell.Row(output, "Mill->Drill");
+            Assert.Equal("0.3750", mill_drill[RHO]);
+            Assert.NotEqual("0.0000", mill_drill[QT]);
+            Assert.Contains("ALL JOBS", output);
+        }
+
+        [Fact]
+        public void TransportNetworkOutputFile()
+        {
+            string file = Path.GetTempFileName();
+
+            string output = Shell.Run(Shell.Example("jobshop_transport.txt"), "0", file);
+
+            Assert.DoesNotContain("RESULTS AGGREGATED", output);
+            string[] lines = File.ReadAllLines(file);
+            // Stages in order: Lathe, Mill, Drill, then 0->1, 0->2, 1->0, 1->2, 2->0, 2->1.
+            Assert.Contains("[WORKSTATION_LAMBDA=1,1.5,1.5,1,0,0,1.5,0,0]", lines);
+            Assert.Contains("[JOB_LAMBDA=1.5]", lines);
+            Assert.Equal(2.142857, new Cargador(file).CargaEscalarDouble("SYSTEM_CAPACITY"), 6);
+        }
+
+        [Fact]
         public void FmsConsoleReport()
         {
             string output = Shell.Run(Shell.Example("fms.txt"), "1");
