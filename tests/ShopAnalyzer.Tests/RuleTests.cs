@@ -17,26 +17,28 @@ namespace ShopAnalyzer.Tests
             string file = Shell.TempFile(string.Join("\n",
                 "[VAR_FLOW=9,9]", "[FLOW=1.5,2]", "[M=1,2;3,4]", "[RAGGED=1,2;3]", "[FLAG=YES]", "[LOWER=yes]", "[ROUTES=0,1;2]"));
             Cargador cargador = new Cargador(file);
-            TextWriter original = System.Console.Out;
-            StringWriter console = new StringWriter();
-            System.Console.SetOut(console);
 
-            // The bracket keeps "[VAR_FLOW=" from answering a search for FLOW.
-            Assert.Equal(new List<double> { 1.5, 2 }, cargador.CargaListaDouble("FLOW", true));
-            Assert.Equal(new double[,] { { 1, 2 }, { 3, 4 } }, cargador.CargaMatrizDouble("M", 2, 2, "JOBS", "STAGES"));
-            Assert.True(cargador.CargaBinario("FLAG"));
-            Assert.False(cargador.CargaBinario("LOWER"));
-            Assert.Equal(2, cargador.CargaListaListaInt("ROUTES", 2, "JOBS")[1][0]);
-            Assert.Equal("", console.ToString());
+            string quiet = Shell.Capture(() =>
+            {
+                // The bracket keeps "[VAR_FLOW=" from answering a search for FLOW.
+                Assert.Equal(new List<double> { 1.5, 2 }, cargador.CargaListaDouble("FLOW", true));
+                Assert.Equal(new double[,] { { 1, 2 }, { 3, 4 } }, cargador.CargaMatrizDouble("M", 2, 2, "JOBS", "STAGES"));
+                Assert.True(cargador.CargaBinario("FLAG"));
+                Assert.False(cargador.CargaBinario("LOWER"));
+                Assert.Equal(2, cargador.CargaListaListaInt("ROUTES", 2, "JOBS")[1][0]);
+            });
+            Assert.Equal("", quiet);
 
-            Assert.Null(cargador.CargaMatrizDouble("ABSENT", 2, 2, "JOBS", "STAGES"));
-            Assert.Contains("The tag ABSENT has not been found in file " + file + ".", console.ToString());
-            Assert.Null(cargador.CargaMatrizDouble("M", 3, 2, "JOBS", "STAGES"));
-            Assert.Contains("The M has not been specified for all JOBS.", console.ToString());
-            Assert.Null(cargador.CargaMatrizDouble("RAGGED", 2, 2, "JOBS", "STAGES"));
-            Assert.Contains("The RAGGED has not been specified for all STAGES.", console.ToString());
-            Assert.Empty(cargador.CargaListaListaInt("ROUTES", 3, "JOBS"));
-            System.Console.SetOut(original);
+            string messages = Shell.Capture(() =>
+            {
+                Assert.Null(cargador.CargaMatrizDouble("ABSENT", 2, 2, "JOBS", "STAGES"));
+                Assert.Null(cargador.CargaMatrizDouble("M", 3, 2, "JOBS", "STAGES"));
+                Assert.Null(cargador.CargaMatrizDouble("RAGGED", 2, 2, "JOBS", "STAGES"));
+                Assert.Empty(cargador.CargaListaListaInt("ROUTES", 3, "JOBS"));
+            });
+            Assert.Contains("The tag ABSENT has not been found in file " + file + ".", messages);
+            Assert.Contains("The M has not been specified for all JOBS.", messages);
+            Assert.Contains("The RAGGED has not been specified for all STAGES.", messages);
         }
 
         [Fact]

@@ -24,12 +24,20 @@ namespace ShopAnalyzer.Tests
 
         public static string Run(params string[] args)
         {
+            return Capture(() => typeof(Program).Assembly.EntryPoint.Invoke(null, new object[] { args }));
+        }
+
+        /// <summary>
+        /// What the action prints to the console.
+        /// </summary>
+        public static string Capture(Action action)
+        {
             TextWriter original = Console.Out;
             StringWriter captured = new StringWriter();
             Console.SetOut(captured);
             try
             {
-                typeof(Program).Assembly.EntryPoint.Invoke(null, new object[] { args });
+                action();
             }
             finally
             {
