@@ -294,7 +294,8 @@ namespace ShopAnalyzer
 
         /// <summary>
         /// Weights the service time of each job by its share of the stage flow. The loop runs to
-        /// n_stages inclusive, so lambda and pt must both have n_stages+1 columns.
+        /// n_stages inclusive, so lambda must have n_stages+1 columns; the last one, the MHS, takes
+        /// ts_MHS as every job's time.
         /// </summary>
         public double[] ComputeAggregatedServiceTime(double[,] lambda)
         {
@@ -306,7 +307,7 @@ namespace ShopAnalyzer
             {
                 for (int i = 0; i < n_jobs; i++)
                 {
-                    aggregated_service[j] = aggregated_service[j] + lambda[i, j] / aggrlambda[j] * pt[i, j];
+                    aggregated_service[j] = aggregated_service[j] + lambda[i, j] / aggrlambda[j] * (j < n_stages ? pt[i, j] : ts_MHS);
                 }
             }
 
@@ -314,7 +315,8 @@ namespace ShopAnalyzer
         }
         /// <summary>
         /// Approximates the multi-server queue time as ((ca²+cs²)/2)·t·u^(sqrt(2(m+1))-1)/(m(1-u))
-        /// with u=λt/m. It needs u&lt;1 and at least one machine at each index.
+        /// with u=λt/m. It needs u&lt;1 and at least one machine at each index; the last index, the
+        /// MHS, has n_MHS servers.
         /// </summary>
         public double[] ComputeQT(double[] aggr_service_time, double[] aggr_lambda, double[] theta_service_time, double[] theta_lambda)
         {
@@ -322,10 +324,11 @@ namespace ShopAnalyzer
 
             for (int i = 0; i < n_stages + 1; i++)
             {
+                int m = (i < n_stages) ? machines_per_stage[i] : n_MHS;
                 qt[i] = ((theta_service_time[i] + theta_lambda[i]) / 2.0) *
                                 aggr_service_time[i] *
-                                Math.Pow(aggr_lambda[i] * aggr_service_time[i] / machines_per_stage[i], Math.Sqrt(2 * machines_per_stage[i] + 2) - 1) /
-                                (machines_per_stage[i] * (1 - aggr_lambda[i] * aggr_service_time[i] / machines_per_stage[i]));
+                                Math.Pow(aggr_lambda[i] * aggr_service_time[i] / m, Math.Sqrt(2 * m + 2) - 1) /
+                                (m * (1 - aggr_lambda[i] * aggr_service_time[i] / m));
             }
 
             return qt;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 
 namespace ShopAnalyzer
@@ -22,10 +23,9 @@ namespace ShopAnalyzer
         {
             using (StreamWriter file_out = new StreamWriter(nombre_archivo_salida, true))
             {
-                // ToString() uses the current culture. Under a culture with a ',' decimal
-                // separator, the written value will clash with the ',' list delimiter used by the
-                // reader.
-                file_out.WriteLine("[" + tag + "=" + double_value.ToString() + "]");
+                // The invariant culture keeps '.' as the decimal separator, apart from the ','
+                // list delimiter, whatever the machine's culture.
+                file_out.WriteLine("[" + tag + "=" + double_value.ToString(CultureInfo.InvariantCulture) + "]");
             }
         }
 
@@ -40,9 +40,9 @@ namespace ShopAnalyzer
                 file_out.Write("[" + tag + "=");
                 for (int i = 0; i < double_array.Length - 1; i++)
                 {
-                    file_out.Write(double_array[i].ToString() + ",");
+                    file_out.Write(double_array[i].ToString(CultureInfo.InvariantCulture) + ",");
                 }
-                file_out.WriteLine(double_array[double_array.Length-1].ToString() + "]");
+                file_out.WriteLine(double_array[double_array.Length-1].ToString(CultureInfo.InvariantCulture) + "]");
             }
         }
 
@@ -57,9 +57,9 @@ namespace ShopAnalyzer
                 file_out.Write("[" + tag + "=");
                 for (int i = 0; i < double_array.Length - 1; i++)
                 {
-                    file_out.Write((double_array[i] / escala).ToString() + ",");
+                    file_out.Write((double_array[i] / escala).ToString(CultureInfo.InvariantCulture) + ",");
                 }
-                file_out.WriteLine((double_array[double_array.Length - 1] / escala).ToString() + "]");
+                file_out.WriteLine((double_array[double_array.Length - 1] / escala).ToString(CultureInfo.InvariantCulture) + "]");
             }
         }
 
@@ -74,9 +74,9 @@ namespace ShopAnalyzer
                 file_out.Write("[" + tag + "=");
                 for (int i = 0; i < double_array_numerador.Length - 1; i++)
                 {
-                    file_out.Write((double_array_numerador[i] / double_array_denominador[i]).ToString() + ",");
+                    file_out.Write((double_array_numerador[i] / double_array_denominador[i]).ToString(CultureInfo.InvariantCulture) + ",");
                 }
-                file_out.WriteLine((double_array_numerador[double_array_numerador.Length-1] / double_array_denominador[double_array_numerador.Length - 1]).ToString() + "]");
+                file_out.WriteLine((double_array_numerador[double_array_numerador.Length-1] / double_array_denominador[double_array_numerador.Length - 1]).ToString(CultureInfo.InvariantCulture) + "]");
             }
         }
 
@@ -94,11 +94,11 @@ namespace ShopAnalyzer
                 {
                     for (int j = 0; j < n_cols-1; j++)
                     {
-                        file_out.Write(double_matriz[i,j].ToString() + ",");
+                        file_out.Write(double_matriz[i,j].ToString(CultureInfo.InvariantCulture) + ",");
                     }
-                    if (i != n_filas - 1) file_out.Write(double_matriz[i, n_cols-1].ToString() + ";");
+                    if (i != n_filas - 1) file_out.Write(double_matriz[i, n_cols-1].ToString(CultureInfo.InvariantCulture) + ";");
                 }
-                file_out.WriteLine(double_matriz[n_filas-1, n_cols-1].ToString() + "]");
+                file_out.WriteLine(double_matriz[n_filas-1, n_cols-1].ToString(CultureInfo.InvariantCulture) + "]");
             }
         }
     }

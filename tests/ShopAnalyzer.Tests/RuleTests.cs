@@ -118,6 +118,23 @@ namespace ShopAnalyzer.Tests
         }
 
         [Fact]
+        public void FmsOwnServiceAndQueueTimesGiveTheMhsItsTimeAndServers()
+        {
+            // The last slot is the MHS: t = 0.2 for every job, 2 servers, as in the job shop that
+            // TransformsFMS builds.
+            InstanciaFMS fms = new InstanciaFMS(Shell.Example("fms.txt"));
+            InstanciaJobshop shop = fms.TransformsFMS();
+            shop.ComputeQT();
+
+            double[] aggr_pt = fms.ComputeAggregatedServiceTime(fms.ComputeLambda());
+            double[] qt = fms.ComputeQT(aggr_pt, fms.ComputeAggrLambda(), shop.aggregated_theta_pt, shop.aggregated_theta_lambda);
+
+            Assert.Equal(0.2, aggr_pt[2], 9);
+            Assert.Equal(shop.aggregated_pt[1], aggr_pt[1], 9);
+            Assert.Equal(shop.qt[2], qt[2], 9);
+        }
+
+        [Fact]
         public void UnstableWorkstationIsReportedAsInfinite()
         {
             // Stage 1: lambda = 1, t = 1.2, one machine, so rho = 1.2.
@@ -136,16 +153,25 @@ namespace ShopAnalyzer.Tests
         [Fact]
         public void SalidaWritesListsAndMatricesInTheBracketedFormat()
         {
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "stale");
 
-            Salida salida = new Salida(file);
-            salida.EscribeDouble("D", 0.25);
-            salida.EscribeArrayDouble("L", new double[] { 1.5, 2 });
-            salida.EscribeArrayDoubleEscalado("E", new double[] { 10, 20 }, 10);
-            salida.EscribeArrayDoubleCociente("Q", new double[] { 3, 1 }, new double[] { 2, 4 });
-            salida.EscribeMatrizDouble("M", new double[,] { { 1, 2 }, { 3, 4 }, { 5, 6 } }, 3, 2);
+            // A culture with a decimal comma must not change the format.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Salida salida = new Salida(file);
+                salida.EscribeDouble("D", 0.25);
+                salida.EscribeArrayDouble("L", new double[] { 1.5, 2 });
+                salida.EscribeArrayDoubleEscalado("E", new double[] { 10, 20 }, 10);
+                salida.EscribeArrayDoubleCociente("Q", new double[] { 3, 1 }, new double[] { 2, 4 });
+                salida.EscribeMatrizDouble("M", new double[,] { { 1, 2 }, { 3, 4 }, { 5, 6 } }, 3, 2);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(new[] { "[D=0.25]", "[L=1.5,2]", "[E=1,2]", "[Q=1.5,0.25]", "[M=1,2;3,4;5,6]" }, File.ReadAllLines(file));
         }
