@@ -189,7 +189,7 @@ namespace ShopAnalyzer
                 {
                     routing_info= new double[n_jobs, n_stages, n_stages];
                     string[] split;
-                    for (int i = 0; i < n_jobs; i++)
+                    for (int i = 0; i < n_jobs && routing_info != null; i++)
                     {
                         for (int j = 0; j < n_stages; j++)
                         {
@@ -198,6 +198,9 @@ namespace ShopAnalyzer
                             if (split.Length != n_stages)
                             {
                                 Console.WriteLine("The routing info has not been fully specified for all jobs/stages.");
+                                // A short or long row discards the whole routing, as a wrong row count does.
+                                routing_info = null;
+                                break;
                             }
                             else
                             {
