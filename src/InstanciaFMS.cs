@@ -211,7 +211,7 @@ namespace ShopAnalyzer
         /// </summary>
         public double[] ComputeVarLamba(double[,] lambda, double[] aggr_lambda)
         {
-            double[] varlambda = new double[n_stages + 1];
+            double[] varlambda;
 
             InstanciaJobshop jobshop = new InstanciaJobshop();
             jobshop.n_stages = this.n_stages + 1;
@@ -272,9 +272,7 @@ namespace ShopAnalyzer
             double[] aggr_pt = jobshop.aggregated_pt;
             double[] aggr_rho = jobshop.ComputeRho(aggr_lambda, aggr_pt);
             jobshop.ComputeAggregatedVarGamma();
-            double[] aggr_theta_gamma = jobshop.aggregated_theta_gamma;
             jobshop.ComputeAggregatedGamma();
-            double[] aggr_gamma = jobshop.aggregated_gamma;
             jobshop.ComputeAggregatedVarServiceTime();
             double[] aggr_theta_service = jobshop.aggregated_theta_pt;
             jobshop.ComputeVarLambda();

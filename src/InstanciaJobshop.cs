@@ -741,10 +741,6 @@ namespace ShopAnalyzer
             jobshoptransporte.ComputeLambda();
             jobshoptransporte.ComputeAggregatedGamma();
 
-            // This is the aggregate external input of the expanded network, with zero at every
-            // transport stage.
-            var prob_tandems = jobshoptransporte.aggregated_gamma;
-
             jobshoptransporte.ComputeAggregatedVarGamma();
             jobshoptransporte.ComputeAggregatedRho();
             
@@ -828,7 +824,7 @@ namespace ShopAnalyzer
             for (int i = n_stages; i < n_final_stages; i++)
             {
                 jobshoptransporte.machines_per_stage.Add(1);
-                jobshoptransporte.gamma[0, i] = 0; ;
+                jobshoptransporte.gamma[0, i] = 0;
                 jobshoptransporte.theta_gamma[0, i] = 0;
             }
 
@@ -1181,8 +1177,7 @@ namespace ShopAnalyzer
 
             for (int j = 0; j < n_jobs; j++)
             {
-                double total_gamma_in_job;
-                total_gamma_in_job = 0;
+                double total_gamma_in_job = 0;
                 for (int i = 0; i < n_stages; i++)
                 {
                     total_gamma_in_job += gamma[j, i];

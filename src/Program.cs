@@ -38,8 +38,7 @@ namespace ShopAnalyzer
                         // instance instead.
                         if (instance.transportation_time != null)
                         {// Considers the transportation time
-                            InstanciaJobshop instance2 = new InstanciaJobshop();
-                            instance2 = instance.GetInstanciaJobshopTransportation();
+                            InstanciaJobshop instance2 = instance.GetInstanciaJobshopTransportation();
 
                             // The order matters: the arrival variances need lambda, and the WIP
                             // and departure variances need those in turn.
