@@ -800,7 +800,7 @@ namespace ShopAnalyzer
 
             jobshoptransporte.n_jobs = 1;
             jobshoptransporte.name_job = new List<string> { "0" };
-            jobshoptransporte.n_stages = n_final_stages;  // numero de estaciones incluyendo las de transporte y la an??nima de entrada
+            jobshoptransporte.n_stages = n_final_stages;  // numero de estaciones incluyendo las de transporte y la anónima de entrada
 
             jobshoptransporte.gamma = new double[1, n_final_stages];
             jobshoptransporte.theta_gamma = new double[1, n_final_stages];
