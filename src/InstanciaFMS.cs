@@ -211,8 +211,6 @@ namespace ShopAnalyzer
         /// </summary>
         public double[] ComputeVarLamba(double[,] lambda, double[] aggr_lambda)
         {
-            double[] varlambda;
-
             InstanciaJobshop jobshop = new InstanciaJobshop();
             jobshop.n_stages = this.n_stages + 1;
             jobshop.n_jobs = this.n_jobs;
@@ -276,7 +274,7 @@ namespace ShopAnalyzer
             jobshop.ComputeAggregatedVarServiceTime();
             double[] aggr_theta_service = jobshop.aggregated_theta_pt;
             jobshop.ComputeVarLambda();
-            varlambda = jobshop.aggregated_theta_lambda;
+            double[] varlambda = jobshop.aggregated_theta_lambda;
             jobshop.ComputeQT();
             jobshop.ComputeCT();
             jobshop.ComputeWIP();
